@@ -7,10 +7,12 @@
  */
 using System;
 using System.Collections;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.ServiceModel;
+using System.ServiceModel.Activation;
 using System.ServiceModel.Web;
 using System.Web;
 using System.Text;
@@ -19,6 +21,7 @@ using System.Web.Script.Serialization;
 
 namespace OTP_Trigger
 {
+    [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
     public class Service1 : IService1
     {
         public string SendOTP(OtpRequest request)
@@ -29,7 +32,7 @@ namespace OTP_Trigger
             string mobileNo = request.mobileNo.ToString();
             string json = string.Empty;
             string alertresponse = string.Empty;
-            string apiUrl = "https://esb.example/ClickPSS/Service1.svc/click";
+            string apiUrl = ConfigurationManager.AppSettings["AlertApiUrl"];
             string request_input = string.Empty;
             string response_output = string.Empty;
             // The upper bound is exclusive, so codes run from 100000 to 999998 and always have six
