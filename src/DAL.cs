@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Configuration;
 using System.Data;
@@ -39,7 +40,7 @@ namespace OTP_Trigger
             using (DbCommand command = CreateCommand(procedure, parameters))
             using (command.Connection)
             {
-                return System.Convert.ToInt32(command.ExecuteScalar());
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 
