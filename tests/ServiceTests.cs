@@ -71,18 +71,19 @@ namespace OTP_Trigger.Tests
         public void SendsTheCodeStoresItAndLogsItMasked()
         {
             string policy = NewPolicy();
+            string joined = policy + "_P2";
             Assert.Equal(Sent, Body(Post("9876543210", policy, "P2")));
 
-            string otp = StoredOtp(policy + "_P2");
+            string otp = StoredOtp(joined);
             Assert.Matches("^[0-9]{6}$", otp);
             string outbox = Path.Combine(Environment.GetEnvironmentVariable("RUN") ?? "/tmp/otp_trigger", "outbox.jsonl");
             Dictionary<string, string> delivered = File.ReadLines(outbox)
                 .Select(line => new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(line))
-                .Single(alert => alert["PolicyID"] == policy + "_P2");
+                .Single(alert => alert["PolicyID"] == joined);
             Assert.Equal("9876543210", delivered["mobileno"]);
             Assert.Equal(otp, delivered["AlertV1"]);
 
-            string logged = Query("SELECT RequestMessage FROM TPA_ServiceLog WHERE RequestMessage LIKE CONCAT('%\"PolicyID\":\"', @value, '\"%')", policy + "_P2");
+            string logged = Query("SELECT RequestMessage FROM TPA_ServiceLog WHERE RequestMessage LIKE CONCAT('%\"PolicyID\":\"', @value, '\"%')", joined);
             Assert.Contains("\"AlertV1\":\"******\"", logged);
             Assert.DoesNotContain(otp, logged);
         }
