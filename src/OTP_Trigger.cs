@@ -45,15 +45,17 @@ namespace OTP_Trigger
                     streamWriter.Close();
                 }
 
-                System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse();
-                int responseStatusCode = (int)response.StatusCode;
-                System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8);
-                string responseFeed = reader.ReadToEnd();
+                using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
+                {
+                    int responseStatusCode = (int)response.StatusCode;
+                    string responseFeed = reader.ReadToEnd();
 
-                // On success the result is the numeric status code, an underscore, then the reply
-                // body, e.g. "200_{...}"; callers split on the first underscore.
-                responseXML = responseStatusCode.ToString() + "_" + responseFeed;
-                return true;
+                    // On success the result is the numeric status code, an underscore, then the reply
+                    // body, e.g. "200_{...}"; callers split on the first underscore.
+                    responseXML = responseStatusCode.ToString() + "_" + responseFeed;
+                    return true;
+                }
             }
             catch (Exception ex)
             {

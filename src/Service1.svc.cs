@@ -28,8 +28,11 @@ namespace OTP_Trigger
         {
             // For example ["P1","P2"] becomes "P1_P2", and this joined string is what gets
             // validated, logged and stored.
-            string policyNumbers = string.Join("_", request.policyNumbers);
-            string mobileNo = request.mobileNo.ToString();
+            string policyNumbers = string.Join("_", request.policyNumbers ?? Enumerable.Empty<string>());
+            string mobileNo = request.mobileNo?.ToString() ?? string.Empty;
+            // Only the digit count is checked, so "98765-43210" passes, and its digits alone are
+            // what gets sent and stored.
+            string digitsOnly = new string(mobileNo.Where(char.IsDigit).ToArray());
             string json = string.Empty;
             string alertresponse = string.Empty;
             string apiUrl = ConfigurationManager.AppSettings["AlertApiUrl"];
@@ -51,16 +54,13 @@ namespace OTP_Trigger
             obj.channel_ID = "AccountAggregator";
             obj.PolicyID = policyNumbers;
             obj.Req_Id = "5";
-            Alert.mobileno = mobileNo;
+            Alert.mobileno = digitsOnly;
             Alert.AlertV1 = randomNumber.ToString();
             obj.Alertdata = Alert;
             RTres.RTdetails= obj;
-            // Only the digit count is checked, so "98765-43210" passes, yet the original
-            // unstripped mobileNo is what gets sent and stored.
-            string digitsOnly = new string(mobileNo.Where(char.IsDigit).ToArray());
             bool checkmobilenumber = digitsOnly.Length == 10;
-            // An empty policy list joins to an empty string, which fails the one-or-more match and
-            // leads to the 404 fault.
+            // An empty or missing policy list joins to an empty string, which fails the one-or-more
+            // match and leads to the 404 fault.
             bool checkpolicyandmobile = Regex.IsMatch(policyNumbers, "^[a-zA-Z0-9_\"-]+$");
             if (checkmobilenumber && checkpolicyandmobile)
             {
@@ -95,7 +95,7 @@ namespace OTP_Trigger
                     dal.execute_sprc("SP_UpdateLogs", sqlParameteralert);
                     sqlParameteralert.Clear();
                     sqlParameteralert.Add("@PolicyNumber", policyNumbers);
-                    sqlParameteralert.Add("@MobileNumber", mobileNo);
+                    sqlParameteralert.Add("@MobileNumber", digitsOnly);
                     // The real code comes from randomNumber, so the masking above does not affect
                     // what is stored.
                     sqlParameteralert.Add("@OTP", randomNumber.ToString());

@@ -3,8 +3,8 @@
 
 Usage: alert_gateway.py OUTBOX [PORT]. Listens on 127.0.0.1 (port 8081 by default) and takes the
 JSON body {"RTdetails": {..., "Alertdata": {...}}} that APIcall posts. An alert with an alertID, a
-mobileno of exactly ten digits and an AlertV1 is delivered, as one JSON line appended to OUTBOX;
-any other is answered with {"errorDesc": reason}.
+mobileno that is a mobile number (ten digits, the first 6 to 9) and an AlertV1 is delivered, as one
+JSON line appended to OUTBOX; any other is answered with {"errorDesc": reason}.
 """
 import json
 import re
@@ -18,8 +18,8 @@ def deliver(details):
     alert = details["Alertdata"]
     if not details.get("alertID"):
         return "alertID is missing"
-    if not re.fullmatch(r"[0-9]{10}", alert.get("mobileno") or ""):
-        return "mobileno must be ten digits"
+    if not re.fullmatch(r"[6-9][0-9]{9}", alert.get("mobileno") or ""):
+        return "mobileno is not a mobile number"
     if not alert.get("AlertV1"):
         return "AlertV1 is missing"
     line = {"mobileno": alert["mobileno"], "alertID": details["alertID"],

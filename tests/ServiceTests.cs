@@ -103,7 +103,7 @@ namespace OTP_Trigger.Tests
         public void ReportsAGatewayRejectionAndStillStoresTheCode()
         {
             string policy = NewPolicy();
-            Assert.Equal(Failed, Body(Post("98765-43210", policy)));
+            Assert.Equal(Failed, Body(Post("1234567890", policy)));
             Assert.Matches("^[0-9]{6}$", StoredOtp(policy));
         }
 
