@@ -45,36 +45,36 @@ namespace OTP_Trigger
             APIcall alert_call=new APIcall();
             Hashtable sqlParameteralert = new Hashtable();
             DAL dal = new DAL();
-            click_req RTres = new click_req();
-            RTdetails obj = new RTdetails();
+            click_req clickRequest = new click_req();
+            RTdetails details = new RTdetails();
             Alertdata Alert=new Alertdata();
-            obj.AppNo = "12345";
-            obj.alertID = "A6026";
-            obj.Alert_Mode = "2";
-            obj.channel_ID = "AccountAggregator";
-            obj.PolicyID = policyNumbers;
-            obj.Req_Id = "5";
+            details.AppNo = "12345";
+            details.alertID = "A6026";
+            details.Alert_Mode = "2";
+            details.channel_ID = "AccountAggregator";
+            details.PolicyID = policyNumbers;
+            details.Req_Id = "5";
             Alert.mobileno = digitsOnly;
             Alert.AlertV1 = randomNumber.ToString();
-            obj.Alertdata = Alert;
-            RTres.RTdetails= obj;
+            details.Alertdata = Alert;
+            clickRequest.RTdetails= details;
             bool checkmobilenumber = digitsOnly.Length == 10;
             // An empty or missing policy list joins to an empty string, which fails the one-or-more
             // match and leads to the 404 fault.
-            bool checkpolicyandmobile = Regex.IsMatch(policyNumbers, "^[a-zA-Z0-9_\"-]+$");
-            if (checkmobilenumber && checkpolicyandmobile)
+            bool checkpolicynumber = Regex.IsMatch(policyNumbers, "^[a-zA-Z0-9_\"-]+$");
+            if (checkmobilenumber && checkpolicynumber)
             {
                 // Trigger the OTP Send
                 try
                 {
                     request_input = new JavaScriptSerializer().Serialize(request);
-                    json= new JavaScriptSerializer().Serialize(RTres);
+                    json= new JavaScriptSerializer().Serialize(clickRequest);
                     alert_call.callApi(apiUrl, json, ref alertresponse);
-                    // Alert is the same object RTres holds, so this masking must come after the
+                    // Alert is the same object clickRequest holds, so this masking must come after the
                     // payload was serialized for sending, and the re-serialization below then logs
                     // asterisks instead of the code.
                     Alert.AlertV1 = "******";
-                    string json_logged = new JavaScriptSerializer().Serialize(RTres);
+                    string json_logged = new JavaScriptSerializer().Serialize(clickRequest);
                     sqlParameteralert.Clear();
                     sqlParameteralert.Add("@RequestUri", HttpContext.Current.Request.Url.ToString());
                     sqlParameteralert.Add("@RequestMessage", request_input);
