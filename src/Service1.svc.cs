@@ -29,7 +29,7 @@ namespace OTP_Trigger
             // For example ["P1","P2"] becomes "P1_P2", and this joined string is what gets
             // validated, logged and stored.
             string policyNumbers = string.Join("_", request.policyNumbers ?? Enumerable.Empty<string>());
-            string mobileNo = request.mobileNo?.ToString() ?? string.Empty;
+            string mobileNo = request.mobileNo ?? string.Empty;
             // Only the digit count is checked, so "98765-43210" passes, and its digits alone are
             // what gets sent and stored.
             string digitsOnly = new string(mobileNo.Where(char.IsDigit).ToArray());
@@ -80,18 +80,18 @@ namespace OTP_Trigger
                     sqlParameteralert.Add("@RequestMessage", request_input);
                     int logId=dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", sqlParameteralert);
                     sqlParameteralert.Clear();
-                    sqlParameteralert.Add("@RequestUri", apiUrl.ToString());
+                    sqlParameteralert.Add("@RequestUri", apiUrl);
                     sqlParameteralert.Add("@RequestMessage", json_logged);
                     int logId1 = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", sqlParameteralert);
                     sqlParameteralert.Clear();
                     // Both log rows get the same gateway reply, matched by the ids returned from
                     // the two inserts.
                     sqlParameteralert.Add("@Id", logId);
-                    sqlParameteralert.Add("@ResMessage", alertresponse.ToString());
+                    sqlParameteralert.Add("@ResMessage", alertresponse);
                     dal.execute_sprc("SP_UpdateLogs", sqlParameteralert);
                     sqlParameteralert.Clear();
                     sqlParameteralert.Add("@Id", logId1);
-                    sqlParameteralert.Add("@ResMessage", alertresponse.ToString());
+                    sqlParameteralert.Add("@ResMessage", alertresponse);
                     dal.execute_sprc("SP_UpdateLogs", sqlParameteralert);
                     sqlParameteralert.Clear();
                     sqlParameteralert.Add("@PolicyNumber", policyNumbers);
