@@ -14,10 +14,9 @@ namespace OTP_Trigger
     public class APIcall
     {
         /// <summary>
-        /// Posts the body as UTF-8 JSON despite the parameter names; returns true only when a
-        /// response body was read.
+        /// Posts the body as UTF-8 JSON; returns true only when a response body was read.
         /// </summary>
-        public bool callApi(string url, string requestXML, ref string responseXML)
+        public bool callApi(string url, string requestJson, ref string responseText)
         {
             try
             {
@@ -27,22 +26,21 @@ namespace OTP_Trigger
                 request.ProtocolVersion = System.Net.HttpVersion.Version11;
 
                 request.ContentType = "application/json";
-                string requestFeed = requestXML;
-                var data = Encoding.UTF8.GetBytes(requestFeed);
+                var data = Encoding.UTF8.GetBytes(requestJson);
                 // ContentLength must equal the encoded byte count, not the string length, or
                 // multi-byte characters would truncate or stall the upload.
                 request.ContentLength = data.Length;
                 // Timeout is in milliseconds: 180000 is three minutes, covering both the request
                 // stream and the response wait.
                 request.Timeout = 180000;
-                using (var streamWriter = request.GetRequestStream())
+                using (var requestStream = request.GetRequestStream())
                 {
-                    // Returning here leaves responseXML unchanged from what the caller passed in.
-                    if (streamWriter == null)
+                    // Returning here leaves responseText unchanged from what the caller passed in.
+                    if (requestStream == null)
                         return false;
 
-                    streamWriter.Write(data, 0, data.Length);
-                    streamWriter.Close();
+                    requestStream.Write(data, 0, data.Length);
+                    requestStream.Close();
                 }
 
                 using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse())
@@ -53,7 +51,7 @@ namespace OTP_Trigger
 
                     // On success the result is the numeric status code, an underscore, then the reply
                     // body, e.g. "200_{...}"; callers split on the first underscore.
-                    responseXML = responseStatusCode.ToString() + "_" + responseFeed;
+                    responseText = responseStatusCode.ToString() + "_" + responseFeed;
                     return true;
                 }
             }
@@ -62,7 +60,7 @@ namespace OTP_Trigger
                 // On failure the out value holds only the exception text, with no status prefix,
                 // so callers must check the return value before parsing it. Non-success HTTP
                 // statuses throw from GetResponse and land here too.
-                responseXML = ex.Message;
+                responseText = ex.Message;
                 return false;
             }
 
